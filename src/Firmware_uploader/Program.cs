@@ -1,0 +1,40 @@
+using System;
+using System.Threading;
+using System.Windows.Forms;
+using System.IO.Compression;
+
+using SharpPcap;
+
+namespace Firmware_uploader
+{
+    static class Program
+    {
+        [STAThread]
+        static void Main()
+        {
+
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+            // Exceptions on the UI thread are shown to the user instead of terminating the
+            // process.
+            Application.ThreadException += new ThreadExceptionEventHandler(new ThreadExceptionHandler().ApplicationThreadException);
+            Application.Run(new MainForm());
+
+        }
+        public class ThreadExceptionHandler
+        {
+            public void ApplicationThreadException(object sender, ThreadExceptionEventArgs e)
+            {
+
+                MessageBox.Show(e.Exception.Message, "An exception occured:", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                // Starts a fresh message loop with a new form so the tool stays usable after an
+                // error.
+                Application.Run(new MainForm());
+            }
+
+
+        }
+    }
+
+
+}
