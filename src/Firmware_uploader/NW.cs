@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using SharpPcap;
+using SharpPcap.LibPcap;
 
 
 
@@ -54,15 +55,17 @@ namespace Firmware_uploader
         }
 
 
-        public static ICaptureDevice GetAndOpenDevice(int index)
+        public static ILiveDevice GetAndOpenDevice(int index)
         {
             CaptureDeviceList devices = CaptureDeviceList.Instance;
             // Read timeout in milliseconds, so captures return after 50 ms even without traffic.
             int readTimeout = 50;
             // The index is taken in the same order as the names from GetNetworkNames.
-            ICaptureDevice dev = devices[index];
+            ILiveDevice dev = devices[index];
             //Open the device
-            dev.Open(DeviceMode.Promiscuous, readTimeout);
+            dev.Open(DeviceModes.Promiscuous, readTimeout);
+            // Non-blocking, so a read on a quiet link returns instead of waiting for a packet.
+            ((LibPcapLiveDevice)dev).NonBlockingMode = true;
             return dev;
         }
     }

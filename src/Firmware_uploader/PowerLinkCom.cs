@@ -25,7 +25,7 @@ namespace Firmware_uploader
 
 
         }
-        private ICaptureDevice Device;
+        private ILiveDevice Device;
         /// <summary>
         /// Source MAC written into every frame this class builds; ReceivePacket drops frames
         /// carrying it so our own transmissions are never taken as replies.
@@ -52,6 +52,15 @@ namespace Firmware_uploader
             Device = NW.GetAndOpenDevice(deviceNum);
         }
 
+
+        /// <summary>
+        /// The captured packet, or null when the read timed out or failed.
+        /// </summary>
+        private RawCapture GetNextPacket()
+        {
+            PacketCapture e;
+            return Device.GetNextPacket(out e) == GetPacketStatus.PacketRead ? e.GetPacket() : null;
+        }
 
         public void CloseDevice()
         {
@@ -86,7 +95,7 @@ namespace Firmware_uploader
             {
                 // GetNextPacket returns null when nothing is waiting, so this loop busy-polls
                 // until the deadline.
-                if ((rawCapture = Device.GetNextPacket()) != null && rawCapture.Data.Length >= 14)
+                if ((rawCapture = GetNextPacket()) != null && rawCapture.Data.Length >= 14)
                 {
                     Array.Copy(rawCapture.Data, 6, macRawCapture, 0, 6);
                     // Comparing bytes 6..11 (Ethernet source) against our MAC filters out the echo
@@ -119,7 +128,7 @@ namespace Firmware_uploader
             DateTime start = DateTime.Now;
             while (DateTime.Now - start < TimeSpan.FromSeconds(maxWait))
             {
-                if (Device.GetNextPacket() == null)
+                if (GetNextPacket() == null)
                 {
                     return;
                 }
@@ -144,7 +153,7 @@ namespace Firmware_uploader
             }
             while (DateTime.Now - start < TimeSpan.FromSeconds(sniffTime))
             {
-                if (Device.GetNextPacket() != null)
+                if (GetNextPacket() != null)
                 {
                     return true;
                 }

@@ -1,0 +1,46 @@
+using System.Linq;
+using System.Windows.Forms;
+using Firmware_uploader;
+using Xunit;
+
+namespace XDDFile_uploader.Tests
+{
+    /// <summary>
+    /// The start and the About box, shown under X.
+    /// </summary>
+    public class FormTests
+    {
+        [Fact]
+        public void StartListsEveryAdapterAndRestoresTheLastOne()
+        {
+            var names = NW.GetNetworkNames();
+            Assert.Contains("lo", names);
+            using (var first = new MainForm())
+            {
+                first.Show();
+                var combo = (ComboBox)first.Controls.Find("adapterComboBox", true).Single();
+                Assert.Equal(names, combo.Items.Cast<string>());
+                combo.SelectedIndex = names.IndexOf("lo");
+                first.WriteAutoloadInfotoXml();
+            }
+            using (var second = new MainForm())
+            {
+                second.Show();
+                var combo = (ComboBox)second.Controls.Find("adapterComboBox", true).Single();
+                Assert.Equal("lo", combo.SelectedItem);
+            }
+        }
+
+        [Fact]
+        public void AboutShowsTitleAndVersion()
+        {
+            using (var about = new AboutBox())
+            {
+                about.Show();
+                var texts = about.Controls.Cast<Control>().Select(c => c.Text).ToList();
+                Assert.Contains("XDDFile_uploader", texts);
+                Assert.Contains("Version " + typeof(MainForm).Assembly.GetName().Version, texts);
+            }
+        }
+    }
+}
