@@ -664,6 +664,10 @@ namespace Firmware_uploader
             this.Column3.Name = "Column3";
             this.Column3.ReadOnly = true;
             // 
+            // theBindingSource
+            // 
+            this.theBindingSource.DataSource = typeof(NodeInfo);
+            // 
             // scanButton
             // 
             resources.ApplyResources(this.scanButton, "scanButton");

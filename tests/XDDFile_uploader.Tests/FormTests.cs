@@ -1,4 +1,6 @@
+using System.ComponentModel;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Firmware_uploader;
 using Xunit;
@@ -21,6 +23,8 @@ namespace XDDFile_uploader.Tests
                 var combo = (ComboBox)first.Controls.Find("adapterComboBox", true).Single();
                 Assert.Equal(names, combo.Items.Cast<string>());
                 combo.SelectedIndex = names.IndexOf("lo");
+                var nodes = (BindingList<MainForm.NodeInfo>)typeof(MainForm).GetField("detectedNodes", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(first);
+                nodes.Add(new MainForm.NodeInfo { ID = 3, ManufactDevName = "Plain node", Mac = "02:00:00:00:00:03" });
                 first.WriteAutoloadInfotoXml();
             }
             using (var second = new MainForm())
@@ -28,6 +32,8 @@ namespace XDDFile_uploader.Tests
                 second.Show();
                 var combo = (ComboBox)second.Controls.Find("adapterComboBox", true).Single();
                 Assert.Equal("lo", combo.SelectedItem);
+                var grid = (DataGridView)second.Controls.Find("dataGridView1", true).Single();
+                Assert.Equal(new object[] { 3, "Plain node", "02:00:00:00:00:03" }, grid.Rows[0].Cells.Cast<DataGridViewCell>().Select(c => c.Value));
             }
         }
 
