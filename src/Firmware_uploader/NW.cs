@@ -58,13 +58,15 @@ namespace Firmware_uploader
         public static ILiveDevice GetAndOpenDevice(int index)
         {
             CaptureDeviceList devices = CaptureDeviceList.Instance;
-            // Read timeout in milliseconds, so captures return after 50 ms even without traffic.
+            // Read timeout in milliseconds. Without traffic a read returns once SharpPcap's own
+            // wait for the adapter (half a second) has passed.
             int readTimeout = 50;
             // The index is taken in the same order as the names from GetNetworkNames.
             ILiveDevice dev = devices[index];
             //Open the device
             dev.Open(DeviceModes.Promiscuous, readTimeout);
-            // Non-blocking, so a read on a quiet link returns instead of waiting for a packet.
+            // Non-blocking, so a read that libpcap cannot serve returns instead of waiting for a
+            // packet.
             ((LibPcapLiveDevice)dev).NonBlockingMode = true;
             return dev;
         }

@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Threading;
 using Firmware_uploader;
+using SharpPcap;
 using Xunit;
 
 namespace XDDFile_uploader.Tests
@@ -38,6 +41,26 @@ namespace XDDFile_uploader.Tests
             finally
             {
                 com.CloseDevice();
+            }
+        }
+
+        [Fact]
+        public void TrafficOnTheLinkIsReported()
+        {
+            ILiveDevice peer = CaptureDeviceList.Instance.Single(d => d.Name == "plk1");
+            peer.Open();
+            var com = new PowerLinkCom(link.DeviceIndex);
+            try
+            {
+                using (new Timer(state => peer.SendPacket(new byte[60]), null, 0, 700))
+                {
+                    Assert.True(com.CheckTrafficOnNetwork(3.0));
+                }
+            }
+            finally
+            {
+                com.CloseDevice();
+                peer.Close();
             }
         }
 
