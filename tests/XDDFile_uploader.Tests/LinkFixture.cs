@@ -18,13 +18,14 @@ namespace XDDFile_uploader.Tests
         public const string SampleName = "Sample IO node";
         public const string PlainName = "Plain node";
         private static readonly string Here = AppDomain.CurrentDomain.BaseDirectory;
+        private static readonly string LinkScript = Path.Combine(Here, "../../../../../stubs/link.sh");
         private readonly Process standIn;
 
         public int DeviceIndex { get; }
 
         public LinkFixture()
         {
-            Run("sh", Path.Combine(Here, "../../../../../stubs/link.sh") + " up");
+            Run("sh", LinkScript + " up");
             // The adapter list is read once per process; the link may be newer than that.
             CaptureDeviceList.Instance.Refresh();
             DeviceIndex = NW.GetNetworkNames().IndexOf("plk0");
@@ -43,7 +44,7 @@ namespace XDDFile_uploader.Tests
         public void Dispose()
         {
             standIn.Kill();
-            Run("sh", Path.Combine(Here, "../../../../../stubs/link.sh") + " down");
+            Run("sh", LinkScript + " down");
         }
 
         private static void Run(string file, string arguments)
