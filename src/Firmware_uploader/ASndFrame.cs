@@ -45,7 +45,7 @@ namespace Firmware_uploader
         /// <param name="dest"></param>
         public ASndFrame(Byte[] SourceMac, Byte dest, Byte ServiceID, Byte[] payload)
         {
-            if (sourceMac.Length != 6)
+            if (SourceMac.Length != 6)
                 throw new ArgumentException("SourceMac must be 6 bytes.");
             if (ASndMac.Length != 6)
                 throw new ArgumentException("SourceMac must be 6 bytes.");

@@ -212,6 +212,7 @@ namespace Firmware_uploader
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message, "An exception occured:", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                powerLinkDevice.CloseDevice();
                 return;
             }
 
@@ -221,6 +222,7 @@ namespace Firmware_uploader
             if (!MacAdress.Equals(receivedMac))
             {
                 MessageBox.Show("The node does not exist on the network. Please scan the network to see all avalible nodes.", "Error:", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                powerLinkDevice.CloseDevice();
                 return;
             }
             try
@@ -230,6 +232,7 @@ namespace Firmware_uploader
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message, "An exception occured:", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                powerLinkDevice.CloseDevice();
             }
 
             try
@@ -353,12 +356,14 @@ namespace Firmware_uploader
                 if (trafficOnNetwork)
                 {
                      MessageBox.Show("Traffic detected on network. Make sure that no other Managing Node is connected, and that there is no non-POWERLINK traffic on the network.", "An exception occured:", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                     powerLinkDevice.CloseDevice();
                      return;
                 }
             }
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message, "An exception occured:", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                powerLinkDevice.CloseDevice();
                 return;
             }
             
@@ -381,6 +386,7 @@ namespace Firmware_uploader
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message, "An exception occured:", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                powerLinkDevice.CloseDevice();
                 return;
             }
 
@@ -495,6 +501,10 @@ namespace Firmware_uploader
         {
             //Ensure that the tread is not busy.
             do { } while (identifyWorker.IsBusy);
+            if (e.Error != null)
+            {
+                MessageBox.Show(e.Error.Message, "An exception occured:", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
 
             // Reached after a cancel, an error or detected traffic alike, so the status text is
             // the same in every case.

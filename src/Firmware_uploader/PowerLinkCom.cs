@@ -74,6 +74,7 @@ namespace Firmware_uploader
                 Device.SendPacket(frame);
             } catch (Exception e)
             {
+                throw;
             }
         }
 
@@ -497,7 +498,7 @@ namespace Firmware_uploader
         }
         /// <summary>
         /// Falls back to 0x100 if no matching reply arrives. On success it records the peer's send
-        /// sequence number (upper 6 bits of byte 18) so the next SDO frame is accepted in order.
+        /// sequence number (upper 6 bits of byte 19) so the next SDO frame is accepted in order.
         /// </summary>
         public int ReceiveMaximumSegmentSizeResponse()
         {
@@ -524,7 +525,7 @@ namespace Firmware_uploader
                 
             } while (!(packet.Length >= 32 && packet[19] == 0x07 && packet[23] == 0x07 && packet[24] == 0x80));
             segmentSize = packet[31] << 8 | packet[30];
-            LastReSeqNum = packet[18] >> 2;
+            LastReSeqNum = packet[19] >> 2;
             return segmentSize;
             
         }

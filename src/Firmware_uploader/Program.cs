@@ -27,9 +27,9 @@ namespace Firmware_uploader
             {
 
                 MessageBox.Show(e.Exception.Message, "An exception occured:", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                // Starts a fresh message loop with a new form so the tool stays usable after an
-                // error.
-                Application.Run(new MainForm());
+                // Shows a new form in a modal message loop of its own, as a second Application.Run
+                // on this thread is not allowed, so the tool stays usable after an error.
+                new MainForm().ShowDialog();
             }
 
 

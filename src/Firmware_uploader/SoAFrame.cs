@@ -54,7 +54,7 @@ namespace Firmware_uploader
         /// <param name="dest"></param>
         public SoAFrame(Byte[] SourceMac, Byte dest, Byte RequestedServiceID, Byte RequestedServiceTarget, Boolean EA = false, Boolean ER = false)
         {
-            if (sourceMac.Length != 6)
+            if (SourceMac.Length != 6)
                 throw new ArgumentException("SourceMac must be 6 bytes.");
 
             // EA sets bit 2 (0x04) and ER sets bit 1 (0x02); with both false the byte is sent as

@@ -1,6 +1,9 @@
+using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using Firmware_uploader;
 using Xunit;
@@ -35,6 +38,38 @@ namespace XDDFile_uploader.Tests
                 var grid = (DataGridView)second.Controls.Find("dataGridView1", true).Single();
                 Assert.Equal(new object[] { 3, "Plain node", "02:00:00:00:00:03" }, grid.Rows[0].Cells.Cast<DataGridViewCell>().Select(c => c.Value));
             }
+        }
+
+        [Fact]
+        public void ErrorOnTheUIThreadOpensAFreshFormAndKeepsTheLoopRunning()
+        {
+            var closed = new List<string>();
+            bool handled = false;
+            using (var first = new MainForm())
+            using (var timer = new System.Windows.Forms.Timer { Interval = 200 })
+            {
+                // Closes what the handler opens, the message box and then the fresh form, and once
+                // the handler is done the first form, which ends the loop.
+                timer.Tick += (s, e) =>
+                {
+                    var open = Application.OpenForms.Cast<Form>().LastOrDefault(f => f != first);
+                    var form = open ?? (handled ? first : null);
+                    if (form != null)
+                    {
+                        closed.Add(form.GetType().Name);
+                        form.Close();
+                    }
+                };
+                first.Shown += (s, e) =>
+                {
+                    timer.Start();
+                    new Program.ThreadExceptionHandler().ApplicationThreadException(first, new ThreadExceptionEventArgs(new Exception("Failed")));
+                    handled = true;
+                };
+                Application.Run(first);
+            }
+            Assert.True(handled);
+            Assert.Equal(new[] { "MainForm", "MainForm" }, closed.Skip(1));
         }
 
         [Fact]
