@@ -221,8 +221,8 @@ namespace Firmware_uploader
         /// </summary>
         public string SendAndReceiveIdentRequest(byte ServiceTarget = 0)
         {
-            Byte macSource = 0xFF;
-            Byte portNumber = 0x1;
+            Byte destination = 0xFF;
+            Byte requestedServiceID = 0x1;
             Byte serviceTarget = ServiceTarget;
             Boolean enableAnnounce = false;
             Boolean enableReverse = false;
@@ -233,10 +233,10 @@ namespace Firmware_uploader
                 serviceTarget = node;
             }
 
-            SoAFrame ff = new SoAFrame(mac, macSource, portNumber, serviceTarget, enableAnnounce, enableReverse);
+            SoAFrame ir = new SoAFrame(mac, destination, requestedServiceID, serviceTarget, enableAnnounce, enableReverse);
             // Flushing first keeps stale frames from being read as the IdentResponse.
             FlushBuffer();
-            SendPacket(ff.GetFrame());
+            SendPacket(ir.GetFrame());
             byte[] packet;
 
             try
@@ -265,8 +265,8 @@ namespace Firmware_uploader
 
         public void SendUnspecifiedInvite(byte ServiceTarget = 0)
         {
-            Byte destinationMac = 0xFF;
-            Byte SourceMac = 0xFF;
+            Byte destination = 0xFF;
+            Byte requestedServiceID = 0xFF;
             Byte Target = ServiceTarget;
             Boolean enableAnnounce = false;
             Boolean enableReverse = false;
@@ -277,33 +277,33 @@ namespace Firmware_uploader
             }
 
 
-            SoAFrame ui = new SoAFrame(mac, destinationMac, SourceMac, Target, enableAnnounce, enableReverse);
+            SoAFrame ui = new SoAFrame(mac, destination, requestedServiceID, Target, enableAnnounce, enableReverse);
             byte[] raw = ui.GetFrame();
             SendPacket(raw);
         }
 
         public void SendEmptySoA()
         {
-            Byte destinationMac = 0xFF;
+            Byte destination = 0xFF;
             Byte targetNode = 0;
-            Byte macSource = 0;
+            Byte requestedServiceID = 0;
             Boolean enableAnnounce = false;
             Boolean enableReverse = false;
-            SoAFrame es = new SoAFrame(mac, destinationMac, macSource, targetNode, enableAnnounce, enableReverse);
+            SoAFrame es = new SoAFrame(mac, destination, requestedServiceID, targetNode, enableAnnounce, enableReverse);
             SendPacket(es.GetFrame());
         }
 
 
         public void SendNMTRequestInvite()
         {
-            Byte destinationMac = 0xFF;
-            Byte SourceMac = 0x03;
+            Byte destination = 0xFF;
+            Byte requestedServiceID = 0x03;
             Byte target = 0xF0;
             Boolean enableAnnounce = false;
             Boolean enableReverse = false;
 
 
-            SoAFrame I = new SoAFrame(mac, destinationMac, SourceMac, target, enableAnnounce, enableReverse);
+            SoAFrame I = new SoAFrame(mac, destination, requestedServiceID, target, enableAnnounce, enableReverse);
             SendPacket(I.GetFrame());
         }
 
@@ -365,8 +365,8 @@ namespace Firmware_uploader
 
         public void SendStatusRequest(byte ServiceTarget = 0, Boolean EA = false, Boolean ER = false)
         {
-            Byte destinationMac = 0xFF;
-            Byte Source = 0x02;
+            Byte destination = 0xFF;
+            Byte requestedServiceID = 0x02;
             Byte serviceTarget = ServiceTarget;
 
             if (ServiceTarget == 0)
@@ -374,7 +374,7 @@ namespace Firmware_uploader
                 serviceTarget = node;
             }
 
-            SoAFrame sr = new SoAFrame(mac, destinationMac, Source, serviceTarget, EA, ER);
+            SoAFrame sr = new SoAFrame(mac, destination, requestedServiceID, serviceTarget, EA, ER);
             SendPacket(sr.GetFrame());
         }
 
@@ -631,7 +631,7 @@ namespace Firmware_uploader
         /// </summary>
         public List<byte> SDOReadByIndex(ushort inIndex, byte inSubIndex, bool reportProgress = false)
         {
-            byte macSource = 0xF0;
+            byte managingNodeID = 0xF0;
             List<byte> dataList = new List<byte>();
 
             TransactionID = (TransactionID + 1) % 256;
@@ -687,7 +687,7 @@ namespace Firmware_uploader
             Array.Copy(seq, 0, readObjectSeq, 0, seq.Length);
             Array.Copy(data, 0, readObjectSeq, seq.Length, data.Length);
 
-            SendUnspecifiedInvite(macSource);
+            SendUnspecifiedInvite(managingNodeID);
             ASndFrame rs = new ASndFrame(mac, node, 5, readObjectSeq);
 
             SendPacket(rs.GetFrame());
@@ -768,7 +768,7 @@ namespace Firmware_uploader
         /// </summary>
         public PowerLinkFrame receiveSDOFrame()
         {
-            byte macSource = 0xF0;
+            byte managingNodeID = 0xF0;
             byte[] data;
             PowerLinkFrame pFrame;
             SendAndReceiveStatusResponse(20, node);
@@ -799,7 +799,7 @@ namespace Firmware_uploader
 
                             if (LastReCon == 3)
                             {
-                                SendUnspecifiedInvite(macSource);
+                                SendUnspecifiedInvite(managingNodeID);
 
                                 ASndFrame rSDOframe = new ASndFrame(mac, node, 5, createSeqLayer(false, false, false, false, true));
                                 SendPacket(rSDOframe.GetFrame());
@@ -811,7 +811,7 @@ namespace Firmware_uploader
                         {
                             Console.Write("LastReSeqNum: {0}, PLF.SendSeqNum: {1}", LastReSeqNum, pFrame.SendSequenceNumber);
 
-                            SendUnspecifiedInvite(macSource);
+                            SendUnspecifiedInvite(managingNodeID);
 
                             ASndFrame rSDOframe = new ASndFrame(mac, node, 5, createSeqLayer(false, true, false, false, false));
                             SendPacket(rSDOframe.GetFrame());
@@ -828,7 +828,7 @@ namespace Firmware_uploader
         /// </summary>
         public bool SDOInit(byte inNode = 0)
         {
-            byte macSource = 0xF0;
+            byte managingNodeID = 0xF0;
             byte[] packet;
             byte[] seq = createSeqLayer(true, false, false, false, false);
             byte serviceTarget;
@@ -842,7 +842,7 @@ namespace Firmware_uploader
             }
 
             ASndFrame sdoframe = new ASndFrame(mac, serviceTarget, 5, seq);
-            SendUnspecifiedInvite(macSource);
+            SendUnspecifiedInvite(managingNodeID);
 
             SendPacket(sdoframe.GetFrame());
             PowerLinkFrame sdoResponse;
@@ -877,7 +877,7 @@ namespace Firmware_uploader
             seq = createSeqLayer(true, false, false, false, false);
 
             sdoframe = new ASndFrame(mac, serviceTarget, 5, seq);
-            SendUnspecifiedInvite(macSource);
+            SendUnspecifiedInvite(managingNodeID);
 
             SendPacket(sdoframe.GetFrame());
             do
