@@ -169,7 +169,6 @@ namespace Firmware_uploader
         /// </summary>
         public bool SDOCloseOrAbortResponseReceived(byte[] packet, byte Node)
         {
-            byte Cyclic_CN = 0, Async_Data = 0;
             // Frames shorter than 25 bytes cannot hold the sequence-layer and command-layer bytes
             // read below.
             if (packet.Length < 25)
@@ -177,21 +176,21 @@ namespace Firmware_uploader
                 return false;
             }
             byte MessageType = packet[14];
-            byte dlistType = packet[16];
-            byte dlistVal = packet[17];
-            byte receiveSequenceNumber = (byte)(packet[19] & 0x03);
+            byte sourceNode = packet[16];
+            byte serviceID = packet[17];
+            byte sendCon = (byte)(packet[19] & 0x03);
             byte receiveCon = (byte)(packet[20] & 0x03);
             byte AbortFrame = (byte)((packet[24] & 0x40) >> 6);
 
             // Both connection fields equal to 0 means the peer has closed the sequence layer.
-            if (MessageType == 0x06 && dlistType == Node && dlistVal == 0x05 && receiveSequenceNumber == Cyclic_CN && receiveCon == Async_Data)
+            if (MessageType == 0x06 && sourceNode == Node && serviceID == 0x05 && sendCon == 0 && receiveCon == 0)
             {
                 throw new Exception("The connection with the slave was closed. Please try again.");
             }
 
             // The abort code is a little-endian UInt32 at bytes 30..33, hence the length check
             // against 34.
-            if (MessageType == 0x06 && dlistType == Node && dlistVal == 0x05 && AbortFrame == 1 && packet.Length >= 34)
+            if (MessageType == 0x06 && sourceNode == Node && serviceID == 0x05 && AbortFrame == 1 && packet.Length >= 34)
             {
                 UInt32 abortCode = BitConverter.ToUInt32(packet, 30);
                 throw new AbortException(abortCode,"The transfer was aborted of the slave. Make sure that the slave is working correctly.");
@@ -391,16 +390,16 @@ namespace Firmware_uploader
         public string GetManufactDevName(byte ServiceTarget)
         {
             string DevName;
-            Byte[] packet, index;
-            byte[] subIndex = new byte[2];
-            subIndex[0] = 0x04;
-            index = new byte[4] { 0x02, 0x06, 0x00, 0x00 };
-            byte[] payloadCustomizable =  { 0x00, 0x06, 0x00, 0x02, subIndex[0], subIndex[1], 0x00, 0x00 };
-            byte[] subDes = { 0x08, 0x10 };
+            Byte[] packet, seq;
+            byte[] size = new byte[2];
+            size[0] = 0x04;
+            seq = new byte[4] { 0x02, 0x06, 0x00, 0x00 };
+            byte[] payloadCustomizable =  { 0x00, 0x06, 0x00, 0x02, size[0], size[1], 0x00, 0x00 };
+            byte[] index = { 0x08, 0x10 };
             byte[] payload = new byte[16];
-            Array.Copy(index, 0, payload, 0, 4);
+            Array.Copy(seq, 0, payload, 0, 4);
             Array.Copy(payloadCustomizable, 0, payload, 4, 8);
-            Array.Copy(subDes, 0, payload, 12, 2);
+            Array.Copy(index, 0, payload, 12, 2);
             payload[14] = 0x00;
             payload[15] = 0x00;
             ASndFrame MaD = new ASndFrame(mac, ServiceTarget, 5, payload);
@@ -482,10 +481,10 @@ namespace Firmware_uploader
         {
             byte[] index = { 0xB0, 0x05 };
             byte[] reserved = new byte[2];
-            byte[] subIndex = new byte[2];
-            subIndex[0] = 0x04;
+            byte[] size = new byte[2];
+            size[0] = 0x04;
             byte[] seq = createSeqLayer(false, false, false, false, false);
-            byte[] payloadCustomizable = { 0x00, 0x07, 0x00, 0x70, subIndex[0], subIndex[1], 0x00, 0x00 };
+            byte[] payloadCustomizable = { 0x00, 0x07, 0x00, 0x70, size[0], size[1], 0x00, 0x00 };
             byte[] payload = new byte[16];
             Array.Copy(seq, 0, payload, 0, 4);
             Array.Copy(payloadCustomizable, 0, payload, 4, 8);
@@ -637,10 +636,10 @@ namespace Firmware_uploader
             TransactionID = (TransactionID + 1) % 256;
             byte transactionId = (byte)TransactionID;
 
-            bool reqAck = false;
-            bool init = false;
-            byte cmd = 0x00;
-            byte segmentation = 0x02;
+            bool response = false;
+            bool abort = false;
+            byte segmentation = 0x00;
+            byte commandID = 0x02;
             ushort size = 0x04;
 
             // BitConverter uses machine order, so size and index go on the wire little-endian only
@@ -656,18 +655,18 @@ namespace Firmware_uploader
 
             data[0] = res;
             data[1] = transactionId;
-            data[2] = (byte)(cmd << 4);
+            data[2] = (byte)(segmentation << 4);
 
-            if (reqAck)
+            if (response)
             {
                 data[2] |= 0x80;
             }
-            if (init)
+            if (abort)
             {
                 data[2] |= 0x40;
             }
 
-            data[3] = segmentation;
+            data[3] = commandID;
 
             // Size of frame
             Array.Copy(sizeArray, 0, data, 4, 2);
@@ -916,8 +915,8 @@ namespace Firmware_uploader
         /// </summary>
         public byte[] createSeqLayer(bool init = false, bool error = false, bool reqAck = false, bool close = false, bool ack = false)
         {
-            byte sendCon, sendSeqNum;
-            byte receiveSeqNum = 0x00;
+            byte receiveSeqNum, sendSeqNum;
+            byte reserved = 0x00;
 
             byte[] data = new byte[4];
 
@@ -928,7 +927,7 @@ namespace Firmware_uploader
                     LastSeSeqNum = (LastSeSeqNum + 1) % 64;
                     sendSeqNum = (byte)(LastSeSeqNum << 2);
                     sendSeqNum |= 0x01;
-                    sendCon = 0x00;
+                    receiveSeqNum = 0x00;
 
                 }
                 else
@@ -936,19 +935,19 @@ namespace Firmware_uploader
                     sendSeqNum = (byte)(LastSeSeqNum << 2);
                     sendSeqNum |= 0x02;
                     // Example: LastReSeqNum 5 gives (5<<2)|1 = 0x15.
-                    sendCon = (byte)((byte)((LastReSeqNum << 2) | 0x01));
+                    receiveSeqNum = (byte)((byte)((LastReSeqNum << 2) | 0x01));
                 }
             }
             else if (error)
             {
                 sendSeqNum = (byte)((byte)((LastSeSeqNum << 2)) | 0x02);
-                sendCon = (byte)((byte)((LastReSeqNum << 2) | 0x03));
+                receiveSeqNum = (byte)((byte)((LastReSeqNum << 2) | 0x03));
             }
             else if (reqAck)
             {
                 LastSeSeqNum = (LastSeSeqNum + 1) % 64;
                 sendSeqNum = (byte)((byte)((LastSeSeqNum << 2)) | 0x03);
-                sendCon = (byte)((byte)((LastReSeqNum << 2) | 0x02));
+                receiveSeqNum = (byte)((byte)((LastReSeqNum << 2) | 0x02));
             }
             else if (close)
             {
@@ -956,24 +955,24 @@ namespace Firmware_uploader
                 LastReSeqNum = 0;
                 LastSeSeqNum = 63;
                 sendSeqNum = 0x00;
-                sendCon = 0x00;
+                receiveSeqNum = 0x00;
             }
             else if (ack)
             {
                 sendSeqNum = (byte)((byte)((LastSeSeqNum << 2)) | 0x02);
-                sendCon = (byte)((byte)((LastReSeqNum << 2) | 0x02));
+                receiveSeqNum = (byte)((byte)((LastReSeqNum << 2) | 0x02));
             }
             else
             {
                 LastSeSeqNum = (LastSeSeqNum + 1) % 64;
                 sendSeqNum = (byte)((byte)((LastSeSeqNum << 2)) | 0x02);
-                sendCon = (byte)((byte)((LastReSeqNum << 2) | 0x02));
+                receiveSeqNum = (byte)((byte)((LastReSeqNum << 2) | 0x02));
             }
 
-            data[0] = sendCon;
+            data[0] = receiveSeqNum;
             data[1] = sendSeqNum;
-            data[2] = receiveSeqNum;
-            data[3] = receiveSeqNum;
+            data[2] = reserved;
+            data[3] = reserved;
 
             return data;
 
