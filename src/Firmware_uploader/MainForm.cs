@@ -195,8 +195,6 @@ namespace Firmware_uploader
 
         private void theBackgroundWorker_DoWork(object sender, DoWorkEventArgs e)
         {
-            BackgroundWorker worker = (BackgroundWorker)sender;
-
             // OnProgressUpdate fires on the worker thread. TheProgressUpdate moves the update onto
             // the UI thread.
             var powerLinkDevice = new PowerLinkCom(deviceIndex, nodeId);
@@ -276,9 +274,8 @@ namespace Firmware_uploader
             }
             else if (theSaveFileDialog.ShowDialog(this) == DialogResult.OK) //Transfer sucessfull / Complete
             {
-                string name = theSaveFileDialog.FileName;
-                fileName = name;
-                File.WriteAllText(name, ResultString);
+                fileName = theSaveFileDialog.FileName;
+                File.WriteAllText(fileName, ResultString);
                 theToolStripStatusLabel.Text = "File Saved";
             }
             else //Transfer sucessfull -- no Save information sent

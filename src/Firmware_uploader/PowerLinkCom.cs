@@ -252,8 +252,7 @@ namespace Firmware_uploader
             if (packet.Length > 17 && packet[16] == serviceTarget && packet[17] == 0x1)
             {
                 Array.Copy(packet, 6, MACAddr, 0, 6);
-                string macAddr = BitConverter.ToString(MACAddr);
-                return macAddr.Replace("-", ":");
+                return BitConverter.ToString(MACAddr).Replace("-", ":");
             }
             else
             {
@@ -277,8 +276,7 @@ namespace Firmware_uploader
 
 
             SoAFrame ui = new SoAFrame(mac, destination, requestedServiceID, Target, enableAnnounce, enableReverse);
-            byte[] raw = ui.GetFrame();
-            SendPacket(raw);
+            SendPacket(ui.GetFrame());
         }
 
         public void SendEmptySoA()
@@ -646,7 +644,6 @@ namespace Firmware_uploader
             // on little-endian hosts, which covers normal Windows PCs.
             byte[] sizeArray = BitConverter.GetBytes(size);
             byte[] indexBytes = BitConverter.GetBytes(inIndex);
-            byte subIndex = inSubIndex;
             // Reserved
             byte res = 0x00;
 
@@ -678,7 +675,7 @@ namespace Firmware_uploader
             Array.Copy(indexBytes, 0, data, 8, 2);
 
             // Subindex
-            data[10] = subIndex;
+            data[10] = inSubIndex;
 
             data[11] = res;
 
@@ -935,19 +932,19 @@ namespace Firmware_uploader
                     sendSeqNum = (byte)(LastSeSeqNum << 2);
                     sendSeqNum |= 0x02;
                     // Example: LastReSeqNum 5 gives (5<<2)|1 = 0x15.
-                    receiveSeqNum = (byte)((byte)((LastReSeqNum << 2) | 0x01));
+                    receiveSeqNum = (byte)((LastReSeqNum << 2) | 0x01);
                 }
             }
             else if (error)
             {
-                sendSeqNum = (byte)((byte)((LastSeSeqNum << 2)) | 0x02);
-                receiveSeqNum = (byte)((byte)((LastReSeqNum << 2) | 0x03));
+                sendSeqNum = (byte)((LastSeSeqNum << 2) | 0x02);
+                receiveSeqNum = (byte)((LastReSeqNum << 2) | 0x03);
             }
             else if (reqAck)
             {
                 LastSeSeqNum = (LastSeSeqNum + 1) % 64;
-                sendSeqNum = (byte)((byte)((LastSeSeqNum << 2)) | 0x03);
-                receiveSeqNum = (byte)((byte)((LastReSeqNum << 2) | 0x02));
+                sendSeqNum = (byte)((LastSeSeqNum << 2) | 0x03);
+                receiveSeqNum = (byte)((LastReSeqNum << 2) | 0x02);
             }
             else if (close)
             {
@@ -959,14 +956,14 @@ namespace Firmware_uploader
             }
             else if (ack)
             {
-                sendSeqNum = (byte)((byte)((LastSeSeqNum << 2)) | 0x02);
-                receiveSeqNum = (byte)((byte)((LastReSeqNum << 2) | 0x02));
+                sendSeqNum = (byte)((LastSeSeqNum << 2) | 0x02);
+                receiveSeqNum = (byte)((LastReSeqNum << 2) | 0x02);
             }
             else
             {
                 LastSeSeqNum = (LastSeSeqNum + 1) % 64;
-                sendSeqNum = (byte)((byte)((LastSeSeqNum << 2)) | 0x02);
-                receiveSeqNum = (byte)((byte)((LastReSeqNum << 2) | 0x02));
+                sendSeqNum = (byte)((LastSeSeqNum << 2) | 0x02);
+                receiveSeqNum = (byte)((LastReSeqNum << 2) | 0x02);
             }
 
             data[0] = receiveSeqNum;

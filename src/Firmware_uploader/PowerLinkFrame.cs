@@ -148,11 +148,9 @@ namespace Firmware_uploader
                     if (SDOSegmentSize < 4)
                         throw new ArgumentException(
                             "SDO segment size too small for segmented transfer");
-                    Byte[] tempArr = new Byte[4];
-                    Array.Copy(dataArr, 30, tempArr, 0, 4);
                     // BitConverter uses the machine's byte order, which is little-endian on x86
                     // and x64.
-                    SDODataSize = BitConverter.ToInt32(tempArr, 0);
+                    SDODataSize = BitConverter.ToInt32(dataArr, 30);
                     // For example, a segment size of 20 gives 16 data bytes copied from byte 34
                     // on.
                     SDOData = new Byte[SDOSegmentSize - 4];
